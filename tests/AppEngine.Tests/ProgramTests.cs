@@ -105,4 +105,43 @@ public class ProgramTests(WebApplicationFactory<Program> factory) : IClassFixtur
         Assert.Equal("Basic", anonymous.Headers.WwwAuthenticate.Single().Scheme);
         Assert.Equal(HttpStatusCode.OK, (await Client(Basic(Credentials)).GetAsync("/index.html")).StatusCode);
     }
+
+    [Theory]
+    [InlineData("Bearer admin:p:q")]
+    [InlineData("Basic YWRtaW46cA==")]
+    [InlineData("Basic YWRtaW5wcQ==")]
+    public async Task WrongAuthorizationIsRefused(string authorization)
+    {
+        var response = await Client(authorization).GetAsync("/swagger/v1/swagger.json");
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        Assert.Equal("Basic", response.Headers.WwwAuthenticate.Single().Scheme);
+    }
+
+    [Theory]
+    [InlineData("/swagger/v1/swagger.json", "", "p:q")]
+    [InlineData("/index.html", "admin", "")]
+    public async Task DocsPassWithoutCredentialsWhenACredentialIsUnset(string path, string userName, string password)
+    {
+        var client = Client(null, "SwaggerSettings:UserName", userName, "SwaggerSettings:Password", password);
+
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(path)).StatusCode);
+    }
+
+    [Fact]
+    public async Task SunsetLinksOfOtherTypesAreNotListed()
+    {
+        var info = (await Document(Client(Basic(Credentials), "ApiPolicies:Type", "application/json"), "v1")).GetProperty("info");
+
+        Assert.DoesNotContain("<h4>Links</h4>", info.GetProperty("description").GetString());
+    }
+
+    [Fact]
+    public async Task SunsetLinkWithoutTitleShowsItsTarget()
+    {
+        var client = Client(Basic(Credentials), "ApiPolicies:Title", "", "ApiPolicies:Link", "https://policies.test/");
+        var info = (await Document(client, "v1")).GetProperty("info");
+
+        Assert.Contains("<a href=\"https://policies.test/\">https://policies.test/</a>", info.GetProperty("description").GetString());
+    }
 }
