@@ -12,7 +12,7 @@ using Microsoft.Extensions.Options;
 var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.Configure<SwaggerSettings>(builder.Configuration.GetSection("SwaggerSettings"));
-var policies = builder.Configuration.GetSection("ApiPolicies").Get<ApiPoliciesOptions>() ?? new ApiPoliciesOptions();
+var policies = builder.Configuration.GetSection("ApiPolicies").Get<ApiPoliciesOptions>()!;
 
 builder.Services.AddApiVersioning(options =>
 {
