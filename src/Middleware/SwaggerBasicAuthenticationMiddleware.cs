@@ -35,17 +35,16 @@ public class SwaggerBasicAuthenticationMiddleware
             return;
         }
 
-        string? authorizationCredentials = context.Request.Headers[HeaderNames.Authorization]!;
+        string? authorizationCredentials = context.Request.Headers[HeaderNames.Authorization];
 
         // Only the "Basic " prefix is accepted, matched case-sensitively. A missing header or any
         // other scheme ends in the 401 below.
         if (authorizationCredentials?.StartsWith("Basic ") == true)
-
         {
-            AuthenticationHeaderValue? headerValue = AuthenticationHeaderValue.Parse(authorizationCredentials);
+            AuthenticationHeaderValue headerValue = AuthenticationHeaderValue.Parse(authorizationCredentials);
             // The split is at the first colon only, so passwords may contain colons. For example,
             // "u:p:q" gives user "u" and password "p:q".
-            var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(headerValue!.Parameter!)).Split(':', 2);
+            var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(headerValue.Parameter!)).Split(':', 2);
 
             var username = credentials.ElementAtOrDefault(0);
             // Without a colon the password is null and never equals a configured password.
